@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace CpyCIMSRsLibSTD.Tests
+{
+    /// <summary>
+    /// Runs the built installer under mono, as its users do, from a fresh folder with the component
+    /// beside it, against Reporting Services registry values written here into a temporary Mono registry.
+    /// </summary>
+    public class InstallerTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        static InstallerTests()
+        {
+            // Mono reads these at the first registry call; the installer inherits them.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+        }
+
+        public InstallerTests()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree("Software\\Microsoft\\Microsoft SQL Server", false);
+            Directory.CreateDirectory(dir);
+            File.Copy(typeof(Form1).Assembly.Location, Path.Combine(dir, "CpyCIMSRsLibSTD.exe"));
+            File.WriteAllText(Path.Combine(dir, "CIMSRSLibSTD.dll"), "new component");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private void SetValue(string key, string name, string value)
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Microsoft SQL Server\\" + key))
+                k.SetValue(name, value);
+        }
+
+        private string Bin(string path)
+        {
+            return Directory.CreateDirectory(Path.Combine(dir, path, "Bin")).FullName;
+        }
+
+        private Process Start(string file, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+        }
+
+        private void AssertEnds(Process installer)
+        {
+            Assert.True(installer.WaitForExit(60000), "the installer did not end");
+        }
+
+        [Fact]
+        public void Rs2005GetsTheComponentInItsReportServerBin()
+        {
+            SetValue("Reporting Services\\Version", "Version", "9.00.1399.00");
+            SetValue("MSSQL.2\\Setup", "SQLPath", (dir + "/MSSQL.2/MSSQL").Replace('/', '\\'));
+            string bin = Bin("MSSQL.2/ReportServer");
+
+            AssertEnds(Start("mono", dir + "/CpyCIMSRsLibSTD.exe"));
+
+            Assert.Equal("new component", File.ReadAllText(Path.Combine(bin, "CIMSRSLibSTD.dll")));
+        }
+
+        [Fact]
+        public void Rs2000FoundThroughTheParentKeyHasItsOlderCopyReplaced()
+        {
+            SetValue("Reporting Services", "Version", "8.00.743.00");
+            SetValue("80\\Reporting Services", "RSConfigFilePath", (dir + "/ReportServer/RSReportServer.config").Replace('/', '\\'));
+            string copy = Path.Combine(Bin("ReportServer"), "CIMSRSLibSTD.dll");
+            File.WriteAllText(copy, "older component");
+
+            AssertEnds(Start("mono", dir + "/CpyCIMSRsLibSTD.exe"));
+
+            Assert.Equal("new component", File.ReadAllText(copy));
+        }
+
+        [Fact]
+        public void UnsupportedVersionWarnsAndCopiesNothing()
+        {
+            SetValue("Reporting Services\\Version", "Version", "10.50.1600.1");
+            SetValue("MSSQL.2\\Setup", "SQLPath", (dir + "/MSSQL.2/MSSQL").Replace('/', '\\'));
+            string bin = Bin("MSSQL.2/ReportServer");
+
+            using (Process installer = Start("mono", dir + "/CpyCIMSRsLibSTD.exe"))
+            {
+                Process search = Start("timeout", "60 xdotool search --sync --onlyvisible --name \"Installing CIMS Report Component\"");
+                string window = search.StandardOutput.ReadLine();
+                Assert.False(string.IsNullOrEmpty(window), "no warning box appeared");
+                Assert.Empty(Directory.GetFiles(bin));
+
+                Start("xdotool", "key --window " + window + " Return").WaitForExit();
+                AssertEnds(installer);
+            }
+        }
+    }
+}
