@@ -50,6 +50,19 @@ namespace CpyCIMSRsLibSTD.Tests
             return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
         }
 
+        private Process StartInstaller()
+        {
+            return Start("mono", dir + "/CpyCIMSRsLibSTD.exe");
+        }
+
+        /// <summary>Writes a 2005-style install under the given version and returns its Bin folder.</summary>
+        private string Rs2005(string version)
+        {
+            SetValue("Reporting Services\\Version", "Version", version);
+            SetValue("MSSQL.2\\Setup", "SQLPath", (dir + "/MSSQL.2/MSSQL").Replace('/', '\\'));
+            return Bin("MSSQL.2/ReportServer");
+        }
+
         private void AssertEnds(Process installer)
         {
             Assert.True(installer.WaitForExit(60000), "the installer did not end");
@@ -58,11 +71,9 @@ namespace CpyCIMSRsLibSTD.Tests
         [Fact]
         public void Rs2005GetsTheComponentInItsReportServerBin()
         {
-            SetValue("Reporting Services\\Version", "Version", "9.00.1399.00");
-            SetValue("MSSQL.2\\Setup", "SQLPath", (dir + "/MSSQL.2/MSSQL").Replace('/', '\\'));
-            string bin = Bin("MSSQL.2/ReportServer");
+            string bin = Rs2005("9.00.1399.00");
 
-            AssertEnds(Start("mono", dir + "/CpyCIMSRsLibSTD.exe"));
+            AssertEnds(StartInstaller());
 
             Assert.Equal("new component", File.ReadAllText(Path.Combine(bin, "CIMSRSLibSTD.dll")));
         }
@@ -75,7 +86,7 @@ namespace CpyCIMSRsLibSTD.Tests
             string copy = Path.Combine(Bin("ReportServer"), "CIMSRSLibSTD.dll");
             File.WriteAllText(copy, "older component");
 
-            AssertEnds(Start("mono", dir + "/CpyCIMSRsLibSTD.exe"));
+            AssertEnds(StartInstaller());
 
             Assert.Equal("new component", File.ReadAllText(copy));
         }
@@ -83,11 +94,9 @@ namespace CpyCIMSRsLibSTD.Tests
         [Fact]
         public void UnsupportedVersionWarnsAndCopiesNothing()
         {
-            SetValue("Reporting Services\\Version", "Version", "10.50.1600.1");
-            SetValue("MSSQL.2\\Setup", "SQLPath", (dir + "/MSSQL.2/MSSQL").Replace('/', '\\'));
-            string bin = Bin("MSSQL.2/ReportServer");
+            string bin = Rs2005("10.50.1600.1");
 
-            using (Process installer = Start("mono", dir + "/CpyCIMSRsLibSTD.exe"))
+            using (Process installer = StartInstaller())
             {
                 Process search = Start("timeout", "60 xdotool search --sync --onlyvisible --name \"Installing CIMS Report Component\"");
                 string window = search.StandardOutput.ReadLine();
