@@ -96,8 +96,8 @@ namespace CpyCIMSRsLibSTD
                 //  get rs version
 				value = key.GetValue("Version");
 				// Only the first character is kept, so "9.00.1399.00" gives "9"; a two-digit major
-				// such as "10.x" gives "1" and falls to the default case.
-				string RSVersion = value.ToString().Substring(0,1);
+				// such as "10.x" gives "1", and a missing Version gives "", both falling to the default case.
+				string RSVersion = value == null ? "" : value.ToString().Substring(0,1);
 
 				switch(RSVersion.ToString())
 				{
@@ -121,7 +121,7 @@ namespace CpyCIMSRsLibSTD
 						key = null;
 						break;
 				}
-				if (key == null)
+				if (key == null || key.GetValue(BinPath) == null)
 				{
 					MessageBox.Show("Microsoft Reporting Services was not found on this machine.  If you are planning on using Microsoft Reporting Services as your report engine," + 
 						"you will need to run the installer program at Program Files\\DorlaDor\\Redist\\CIMSWebRSReports\\CIMSRSLibSTD.msi " + 

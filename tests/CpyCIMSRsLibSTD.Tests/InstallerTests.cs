@@ -91,10 +91,16 @@ namespace CpyCIMSRsLibSTD.Tests
             Assert.Equal("new component", File.ReadAllText(copy));
         }
 
-        [Fact]
-        public void UnsupportedVersionWarnsAndCopiesNothing()
+        [Theory]
+        [InlineData("10.50.1600.1", null, null)]
+        [InlineData("9.00.1399.00", "Reporting Services\\Version", "Version")]
+        [InlineData("9.00.1399.00", "MSSQL.2\\Setup", "SQLPath")]
+        public void UnsupportedVersionOrMissingValueWarnsAndCopiesNothing(string version, string key, string missing)
         {
-            string bin = Rs2005("10.50.1600.1");
+            string bin = Rs2005(version);
+            if (missing != null)
+                using (RegistryKey k = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Microsoft SQL Server\\" + key, true))
+                    k.DeleteValue(missing);
 
             using (Process installer = StartInstaller())
             {
