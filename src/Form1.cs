@@ -99,7 +99,7 @@ namespace CpyCIMSRsLibSTD
 				// such as "10.x" gives "1", and a missing Version gives "", both falling to the default case.
 				string RSVersion = value == null ? "" : value.ToString().Substring(0,1);
 
-				switch(RSVersion.ToString())
+				switch(RSVersion)
 				{
 						//  RS version 8 (2000)
 					case "8" :
