@@ -72,7 +72,7 @@ namespace CpyCIMSRsLibSTD
             string appDir = Application.StartupPath;
             string csBaseDir = "";
 			bool blnGo = true;
-            string BinPath = null;
+            string pathValueName = null;
 			string binDir = null;
 
             //  get the installed RS Version
@@ -104,15 +104,14 @@ namespace CpyCIMSRsLibSTD
 						//  RS version 8 (2000)
 					case "8" :
 						key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\80\\Reporting Services");
-						// BinPath holds the registry value name to read, not a path.
-						BinPath = "RSConfigFilePath";
+						pathValueName = "RSConfigFilePath";
 						binDir = "\\Bin\\";
 						break;
 
 						//  RS version 9 (2005)
 					case "9" :
 						key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\MSSQL.2\\Setup");
-						BinPath= "SQLPath";
+						pathValueName= "SQLPath";
                         binDir = "\\ReportServer\\Bin\\";
 						break;
 
@@ -121,7 +120,7 @@ namespace CpyCIMSRsLibSTD
 						key = null;
 						break;
 				}
-				if (key == null || key.GetValue(BinPath) == null)
+				if (key == null || key.GetValue(pathValueName) == null)
 				{
 					MessageBox.Show("Microsoft Reporting Services was not found on this machine.  If you are planning on using Microsoft Reporting Services as your report engine," + 
 						"you will need to run the installer program at Program Files\\DorlaDor\\Redist\\CIMSWebRSReports\\CIMSRSLibSTD.msi " + 
@@ -132,7 +131,7 @@ namespace CpyCIMSRsLibSTD
 
 				if (blnGo)
 				{
-					value = key.GetValue(BinPath);
+					value = key.GetValue(pathValueName);
 					// Cuts the registry path at its last backslash and appends the version's bin
 					// folder, e.g. "C:\A\MSSQL.2\MSSQL" becomes "C:\A\MSSQL.2\ReportServer\Bin\".
 					// binDir must end in a backslash because the file name is appended directly.
